@@ -57,7 +57,7 @@ namespace mcp2221_dll_m.Tests
             Assert.Equal(M_E_ERR_INVALID_HANDLE, M_Mcp2221_Close(first));
             Assert.Equal(M_E_ERR_INVALID_HANDLE, M_Mcp2221_SetSpeed(first, 100000));
             Assert.Equal(M_E_NO_ERR, M_Mcp2221_CloseAll());
-            Assert.Equal(M_E_ERR_INVALID_HANDLE, M_Mcp2221_SetPermanentLock(second));
+            Assert.Equal(M_E_ERR_INVALID_HANDLE, M_Mcp2221_Reset(second));
             Open();
         }
 
