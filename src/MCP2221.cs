@@ -288,40 +288,27 @@ namespace mcp2221_dll_m
 
         unsafe public static int M_Mcp2221_SetSecuritySetting(IntPtr handle, byte securitySetting, string currentPassword, string newPassword)
         {
-            sbyte* t;
-            sbyte* numPtr2;
-            sbyte* numPtr3;
-            sbyte* numPtr4;
             void* handle2 = handle.ToPointer();
-            string local1 = currentPassword;
             // Passwords are marshalled as ANSI (one byte per char) to match the sbyte* parameters,
             // unlike the descriptor strings, which use StringToHGlobalAuto and char*.
-            t = (sbyte*) ((IntPtr) Marshal.StringToHGlobalAnsi(local1)).ToPointer();
-            string local2 = newPassword;
-            numPtr2 = (sbyte*) ((IntPtr) Marshal.StringToHGlobalAnsi(local2)).ToPointer();
+            sbyte* currentAnsi = (sbyte*) Marshal.StringToHGlobalAnsi(currentPassword).ToPointer();
+            sbyte* newAnsi = (sbyte*) Marshal.StringToHGlobalAnsi(newPassword).ToPointer();
             // Both buffers stay allocated until the native call returns; each is then freed
             // separately, current password first.
-            int num = Module1.Mcp2221_SetSecuritySetting(handle2, securitySetting, (sbyte*) t, (sbyte*) numPtr2);
-            numPtr3 = t;
-            IntPtr hGlobal = new IntPtr((void*) numPtr3);
-            Marshal.FreeHGlobal(hGlobal);
-            numPtr4 = numPtr2;
-            Marshal.FreeHGlobal(new IntPtr((void*) numPtr4));
+            int num = Module1.Mcp2221_SetSecuritySetting(handle2, securitySetting, currentAnsi, newAnsi);
+            Marshal.FreeHGlobal(new IntPtr(currentAnsi));
+            Marshal.FreeHGlobal(new IntPtr(newAnsi));
             return num;
         }
 
         unsafe public static int M_Mcp2221_SendPassword(IntPtr handle, string password)
         {
-            sbyte* t;
-            sbyte* numPtr2;
             void* handle2 = handle.ToPointer();
-            string local1 = password;
             // ANSI copy of the password for the sbyte* native parameter; it is released right
             // after the call.
-            t = (sbyte*) ((IntPtr) Marshal.StringToHGlobalAnsi(local1)).ToPointer();
-            int num = Module1.Mcp2221_SendPassword(handle2, (sbyte*) t);
-            numPtr2 = t;
-            Marshal.FreeHGlobal(new IntPtr((void*) numPtr2));
+            sbyte* passwordAnsi = (sbyte*) Marshal.StringToHGlobalAnsi(password).ToPointer();
+            int num = Module1.Mcp2221_SendPassword(handle2, passwordAnsi);
+            Marshal.FreeHGlobal(new IntPtr(passwordAnsi));
             return num;
         }
 
