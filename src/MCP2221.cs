@@ -114,18 +114,16 @@ namespace mcp2221_dll_m
         /// </summary>
         unsafe public static IntPtr M_Mcp2221_OpenByIndex(uint vid, uint pid, uint index)
         {
-            void* voidPtr = Module1.Mcp2221_OpenByIndex(vid, pid, index);
-            return (IntPtr) voidPtr;
+            return (IntPtr) Module1.Mcp2221_OpenByIndex(vid, pid, index);
         }
 
         unsafe public static IntPtr M_Mcp2221_OpenBySN(uint vid, uint pid, string serialNo)
         {
             char* t;
-            string local1 = serialNo;
             // StringToHGlobalAuto copies the string into unmanaged memory that the native call
             // reads; the copy must be freed with FreeHGlobal after the call returns, since the GC
             // never reclaims it.
-            t = (char*) ((IntPtr) Marshal.StringToHGlobalAuto(local1)).ToPointer();
+            t = (char*) Marshal.StringToHGlobalAuto(serialNo).ToPointer();
             void* voidPtr = Module1.Mcp2221_OpenBySN(vid, pid, t);
             // Freed only after Mcp2221_OpenBySN has returned, so the native side must not keep the
             // pointer. If the native call throws, this line is skipped and the buffer stays
@@ -167,8 +165,7 @@ namespace mcp2221_dll_m
         {
             char* t;
             void* handle2 = handle.ToPointer();
-            string local1 = manufacturerString;
-            t = (char*) ((IntPtr) Marshal.StringToHGlobalAuto(local1)).ToPointer();
+            t = (char*) Marshal.StringToHGlobalAuto(manufacturerString).ToPointer();
             int num = Module1.Mcp2221_SetManufacturerDescriptor(handle2, t);
             Marshal.FreeHGlobal(new IntPtr((void*) t));
             return num;
@@ -178,8 +175,7 @@ namespace mcp2221_dll_m
         {
             char* t;
             void* handle2 = handle.ToPointer();
-            string local1 = productString;
-            t = (char*) ((IntPtr) Marshal.StringToHGlobalAuto(local1)).ToPointer();
+            t = (char*) Marshal.StringToHGlobalAuto(productString).ToPointer();
             int num = Module1.Mcp2221_SetProductDescriptor(handle2, t);
             Marshal.FreeHGlobal(new IntPtr((void*) t));
             return num;
@@ -189,8 +185,7 @@ namespace mcp2221_dll_m
         {
             char* t;
             void* handle2 = handle.ToPointer();
-            string local1 = serialNumber;
-            t = (char*) ((IntPtr) Marshal.StringToHGlobalAuto(local1)).ToPointer();
+            t = (char*) Marshal.StringToHGlobalAuto(serialNumber).ToPointer();
             int num = Module1.Mcp2221_SetSerialNumberDescriptor(handle2, t);
             Marshal.FreeHGlobal(new IntPtr((void*) t));
             return num;
