@@ -105,7 +105,7 @@ namespace mcp2221_dll_m
         public static int Mcp2221_CloseAll()
         {
             open.Clear();
-            return 0;
+            return M_E_NO_ERR;
         }
 
         public static int Mcp2221_Reset(void* handle)
@@ -202,7 +202,7 @@ namespace mcp2221_dll_m
         {
             return Write(handle, Valid(currentReq <= 500), true, d =>
             {
-                d.PowerAttributes = (byte) (powerAttributes & 0x60 | 0x80);
+                d.PowerAttributes = (byte) (powerAttributes & (M_MCP2221_USB_SELF | M_MCP2221_USB_REMOTE) | M_MCP2221_USB_BUS);
                 d.CurrentReq = currentReq & ~1u;
             });
         }
@@ -215,7 +215,7 @@ namespace mcp2221_dll_m
         public static int Mcp2221_SetInitialPinValues(void* handle, byte ledUrxInitVal, byte ledUtxInitVal, byte ledI2cInitVal, byte sspndInitVal, byte usbCfgInitVal)
         {
             byte[] values = { ledUrxInitVal, ledUtxInitVal, ledI2cInitVal, sspndInitVal, usbCfgInitVal };
-            return Write(handle, Valid(Array.TrueForAll(values, v => v <= 1 || v == M_NO_CHANGE)), true, d =>
+            return Write(handle, Valid(Array.TrueForAll(values, v => v <= M_MCP2221_GPVAL_HIGH || v == M_NO_CHANGE)), true, d =>
             {
                 for (int i = 0; i < values.Length; i++)
                 {
@@ -236,7 +236,7 @@ namespace mcp2221_dll_m
 
         public static int Mcp2221_SetInterruptEdgeSetting(void* handle, byte whichToSet, byte interruptPinMode)
         {
-            return Setting(handle, whichToSet, interruptPinMode <= 3, 0, interruptPinMode);
+            return Setting(handle, whichToSet, interruptPinMode <= M_INTERRUPT_BOTH_EDGES, 0, interruptPinMode);
         }
 
         public static int Mcp2221_SetClockSettings(void* handle, byte whichToSet, byte dutyCycle, byte clockDivider)
@@ -246,12 +246,12 @@ namespace mcp2221_dll_m
 
         public static int Mcp2221_SetDacVref(void* handle, byte whichToSet, byte dacVref)
         {
-            return Setting(handle, whichToSet, dacVref <= 3, 3, dacVref);
+            return Setting(handle, whichToSet, dacVref <= M_VREF_4096V, 3, dacVref);
         }
 
         public static int Mcp2221_SetAdcVref(void* handle, byte whichToSet, byte adcVref)
         {
-            return Setting(handle, whichToSet, adcVref <= 3, 4, adcVref);
+            return Setting(handle, whichToSet, adcVref <= M_VREF_4096V, 4, adcVref);
         }
 
         public static int Mcp2221_SetDacValue(void* handle, byte whichToSet, byte dacValue)
